@@ -10,7 +10,6 @@ using System.Text;
 using System.Net;
 using System.Reflection;
 using System.Diagnostics;
-using GALDELOR.FreedomPay.Domain.Transaction.Sale;
 
 namespace GALDELOR.FreedomPay.Services
 {

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using GALDELOR.FreedomPay.Domain;
 using GALDELOR.FreedomPay.Domain.HPC;
 using GALDELOR.FreedomPay.Domain.HPP;
-using GALDELOR.FreedomPay.Implementations;
 using GALDELOR.FreedomPay.Interfaces;
 
 namespace GALDELOR.FreedomPay.Services
