@@ -130,9 +130,17 @@ namespace GALDELOR.FreedomPay.Services {
                 if (input.HotelData != null)
                     industryDataType = FWIndustryDataTypes.Hotel;
 
+                if (input.SaleType == TokenSaleTypes.Normal) {
+                    posRequest.Card = new FWCardInfo();
+                    if (!string.IsNullOrWhiteSpace(input.NameOnCard))
+                        posRequest.Card.NameOnCard = input.NameOnCard;
+                    posRequest.Card.CardType = "token";
+                    posRequest.Card.CardNo = input.Token;
+                    posRequest.CaptureService = new FWCaptureInfo(true);
+                }
                 // Initial recurring and later recurring sales are built the same way; both
                 // authorise and capture in one request.
-                if (input.SaleType == TokenSaleTypes.InitialRecurring || input.SaleType == TokenSaleTypes.Recurring) {
+                else if (input.SaleType == TokenSaleTypes.InitialRecurring || input.SaleType == TokenSaleTypes.Recurring) {
                     posRequest.AuthService.IndustryDataType = industryDataType;
                     posRequest.AuthService.Recurring = YesOrNo.Yes;
                     posRequest.AuthService.CommerceIndicator = CommerceIndicators.Recurring;
@@ -514,8 +522,9 @@ namespace GALDELOR.FreedomPay.Services {
             try {
                 output.HttpResult = await PostAsync(new HttpInput() {
                     Url = GetUrl(),
-                    RequestData = request.ToXmlString(),
+                    RequestData = GetRequestXML(request.ToXmlString()),
                     ContentType = "text/xml",
+                    Timeout = timeout
                 });
 
                 // A request timeout status is handled apart from other failures: the reply is not

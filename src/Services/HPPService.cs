@@ -204,7 +204,7 @@ namespace GALDELOR.FreedomPay.Services
                 SetCredentials(requestInput);
                 requestInput.Add("ID", transactionID);
 
-                var result = await ProcessDataAsync(requestInput, Methods.CANCEL_TRANSACTION, false);
+                output = await ProcessDataAsync(requestInput, Methods.CANCEL_TRANSACTION, false);
             }
             catch (Exception ex)
             {
@@ -224,11 +224,23 @@ namespace GALDELOR.FreedomPay.Services
             {                
                 // The body is posted as JSON. Failures are kept in ErrorMessage rather than
                 // thrown, so HttpResult is unset when ErrorMessage is filled.
-                output.HttpResult = await PostAsync(
+                var httpResult = await PostAsync(
                     new HttpInput() 
                     {
                         Url = GetUrl(methodName), RequestData = request.ToJsonText(), ContentType = "application/json"
                     });
+                // A successful reply that can be read becomes the output; otherwise IsSuccess
+                // stays false.
+                if (httpResult.IsSuccess)
+                {
+                    var data = GetTransactionData(httpResult.RawResponse);
+                    if (data != null)
+                    {
+                        output = data;
+                        output.IsSuccess = true;
+                    }
+                }
+                output.HttpResult = httpResult;
             }
             catch (Exception ex)
             {
