@@ -542,10 +542,10 @@ namespace GALDELOR.FreedomPay.Services {
                         // payment was approved is in Result.IsApproved.
                         output.IsSuccess = true;
                         output.Result = GetTransactionData(output.HttpResult.RawResponse);
-                        // These four gateway error codes also trigger a reversal when auto cancel
+                        // These four gateway reason codes also trigger a reversal when auto cancel
                         // is on, even though the HTTP call itself succeeded.
-                        if ((output.Result != null) && ((output.Result.ErrorCode == "3029") ||
-                            (output.Result.ErrorCode == "3033") || (output.Result.ErrorCode == "3034") || (output.Result.ErrorCode == "3137"))) 
+                        if ((output.Result != null) && ((output.Result.ReasonCode == "3029") ||
+                            (output.Result.ReasonCode == "3033") || (output.Result.ReasonCode == "3034") || (output.Result.ReasonCode == "3137"))) 
                             if (autoTimeoutCancel)
                                 output.Cancel = await DoTimeoutReversalAsync(request);
                     }

@@ -133,7 +133,6 @@ namespace GALDELOR.FreedomPay.Services
                 }
                 else if (input.PaymentType == HPCPaymentTypes.PayByBank)
                 {
-                    requestInput.Add("PaymentType", Enum.GetName(typeof(HPCPaymentTypes), input.PaymentType));
                     requestInput.Add("OrderId", input.TransactionID);
                     requestInput.Add("TransactionId", input.TransactionID);
                     requestInput.Add("CurrencyCode", input.Currency.AlphabeticCode);

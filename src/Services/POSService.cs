@@ -258,10 +258,11 @@ namespace GALDELOR.FreedomPay.Services
             POSTransactionOutput output = new POSTransactionOutput();
             try
             {
-                // Only the amount, references and item data are carried over. Token, card and
-                // transaction type are left at their defaults.
+                // Only the amount, references and item data are carried over. Token and card are
+                // left at their defaults, and the top-up names the original by its gateway id.
                 POSAuthInput pInput = new POSAuthInput
                 {
+                    TransactionType = POSTransactionTypes.GatewayTransactionID,
                     Amount = input.Amount,
                     SellingSystemName = input.SellingSystemName,
                     MiddlewareName = input.MiddlewareName,
