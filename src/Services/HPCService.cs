@@ -547,6 +547,7 @@ namespace GALDELOR.FreedomPay.Services
                 };
                 var url = GetPaymentReversalUrl();
                 var result = await this.PostAsync(new HttpInput { Url = url, RequestData = rawRequest.ToJsonText(), ContentType = "application/json", Authenication = new AuthenicationHeader(sessionKey, true) });
+                output.HttpResult = result;
                 if (result != null && result.StatusCode == System.Net.HttpStatusCode.NoContent)
                     output.IsSuccess = true;
             }
@@ -579,6 +580,7 @@ namespace GALDELOR.FreedomPay.Services
   
                 var url = GetAcknowledgeUrl();
                 var result = await this.PostAsync(new HttpInput { Url = url, RequestData = rawRequest.ToJsonText(), ContentType = "application/json", Authenication = new AuthenicationHeader(sessionKey, true) });
+                output.HttpResult = result;
                 if (result != null && result.StatusCode == System.Net.HttpStatusCode.NoContent)
                     output.IsSuccess = true;
             }
