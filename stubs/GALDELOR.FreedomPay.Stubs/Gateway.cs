@@ -49,7 +49,8 @@ internal sealed class Gateway
         XElement? request;
         try
         {
-            request = XDocument.Parse(await new StreamReader(http.Body).ReadToEndAsync()).Descendants().FirstOrDefault(e => e.Name.LocalName == "request");
+            request = XDocument.Parse(await new StreamReader(http.Body).ReadToEndAsync()).Descendants()
+                .FirstOrDefault(e => e.Name.LocalName == "request" && e.Parent?.Name == Fw + "Submit");
         }
         catch (XmlException)
         {
@@ -331,7 +332,7 @@ internal sealed class Gateway
     {
         try
         {
-            return JsonNode.Parse(await new StreamReader(http.Body).ReadToEndAsync()) as JsonObject;
+            return JsonNode.Parse(await new StreamReader(http.Body).ReadToEndAsync(), new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
         }
         catch (System.Text.Json.JsonException)
         {
