@@ -13,11 +13,10 @@ public sealed class StandIn : IAsyncDisposable
     private readonly WebApplication _gateway;
     private readonly WebApplication _device;
 
-    private StandIn(WebApplication gateway, WebApplication device, X509Certificate2 certificate, string certificatePath)
+    private StandIn(WebApplication gateway, WebApplication device, string certificatePath)
     {
         _gateway = gateway;
         _device = device;
-        Certificate = certificate;
         CertificatePath = certificatePath;
         GatewayPort = new Uri(gateway.Urls.First()).Port;
         DevicePort = new Uri(device.Urls.First()).Port;
@@ -25,8 +24,7 @@ public sealed class StandIn : IAsyncDisposable
 
     public int GatewayPort { get; }
     public int DevicePort { get; }
-    /// <summary>The gateway's certificate; only its public part is written to CertificatePath.</summary>
-    public X509Certificate2 Certificate { get; }
+    /// <summary>The file that holds the public part of the gateway's certificate.</summary>
     public string CertificatePath { get; }
 
     /// <summary>
@@ -49,7 +47,7 @@ public sealed class StandIn : IAsyncDisposable
         var port = new Uri(gateway.Urls.First()).Port;
         certificatePath ??= Path.Combine(Path.GetTempPath(), $"galdelor-standin-{port}.cer");
         File.WriteAllText(certificatePath, certificate.ExportCertificatePem());
-        return new StandIn(gateway, device, certificate, certificatePath);
+        return new StandIn(gateway, device, certificatePath);
     }
 
     public Task WaitForShutdownAsync() => Task.WhenAll(_gateway.WaitForShutdownAsync(), _device.WaitForShutdownAsync());
