@@ -1168,7 +1168,7 @@ namespace GALDELOR.FreedomPay.Services
             IPEndPoint endpoint = this.ParseEndPoint();
             // The URL is rebuilt from the resolved address, so it always uses the numeric IP
             // rather than the configured host name.
-            return "http://" + endpoint.Address.ToString() + ":" + endpoint.Port.ToString();
+            return "http://" + endpoint.ToString();
         }
 
         /// <summary>
@@ -1184,9 +1184,8 @@ namespace GALDELOR.FreedomPay.Services
             IPAddress address;
             if (!IPAddress.TryParse(hostName, out address))
                 address = System.Net.Dns.GetHostEntry(hostName).AddressList[0];
-            // Port 0 is used when the address string has no port. Uri treats a missing port as the
-            // default for http, so "host" and "host:80" both end up as port 0.
-            var port = uri.IsDefaultPort ? 0 : uri.Port; // default port
+            // An address string without a port gets the http default, port 80.
+            var port = uri.Port;
             return new IPEndPoint(address, port);
         }
 

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using System.Net;
 using GALDELOR.FreedomPay.Domain;
 using GALDELOR.FreedomPay.Domain.HPC;
@@ -73,6 +74,26 @@ public class POSServiceTests
             Assert.Equal("411111******1111", result.Card.MaskedCardNo);
             Assert.Equal(new DateTime(DateTime.UtcNow.Year + 3, 12, 31), result.Card.ExpiryDate);
         }
+    }
+
+    [Fact]
+    public async Task SaleReachesADeviceAtAnIPv6Address()
+    {
+        var factory = _fx.Factory((i, forward) => TestFactory.Reply(HttpStatusCode.OK, "<POSResponse><Decision>A</Decision></POSResponse>"));
+        using var service = new POSService(NullLogger.Instance, _fx.Config(), 1, "[::1]:1011", factory);
+
+        var output = await service.SaleAsync(KeyedSale(8m));
+
+        Assert.True(output.Result.IsApproved, output.ErrorMessage);
+        Assert.Equal("http://[::1]:1011/", factory.Sent.Single().Url);
+    }
+
+    [Fact]
+    public void LineItemWithATaxStatusPassesValidation()
+    {
+        var item = new POSItem { TaxStatus = TaxStatusList.Included, ProductCode = "101", UnitOfMeasure = "EA" };
+
+        Assert.True(Validator.TryValidateObject(item, new ValidationContext(item), new List<ValidationResult>(), true));
     }
 
     [Fact]

@@ -120,7 +120,7 @@ namespace GALDELOR.FreedomPay.Domain.Freeway
         //     Data from the network or payment processor that is custom to a specific customer.
         //      Examples include: *A &lt;depositindicator&gt; tag for deposit requests. *Loyalty
         //     program tag *A Visa Test ID in the response
-        [XmlArray("program")]
+        [XmlElement("program")]
         public FWNetworkCustomDataInfo customData { get; set; }
         //
         // Summary:

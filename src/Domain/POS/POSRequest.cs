@@ -152,7 +152,7 @@ namespace GALDELOR.FreedomPay.Domain.POS
         /// Y or N
         /// </summary>
         [XmlElement(ElementName = "taxIncludedFlag", Namespace = "http://freeway.freedompay.com/")]
-        [StringLength(15)]
+        [EnumDataType(typeof(TaxStatusList))]
         public TaxStatusList TaxStatus { get; set; }
         [XmlElement(ElementName = "productCode", Namespace = "http://freeway.freedompay.com/")]
         [StringLength(15)]
