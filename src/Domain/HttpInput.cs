@@ -41,7 +41,7 @@ namespace GALDELOR.FreedomPay.Domain
         /// <summary>
         /// http auth
         /// </summary>
-        public AuthenicationHeader Authenication { get; set; }
+        public AuthenticationHeader Authentication { get; set; }
 
         /// <summary>
         /// json or xml 
@@ -88,14 +88,14 @@ namespace GALDELOR.FreedomPay.Domain
     /// <summary>
     /// http authentication for Basic or Bearer
     /// </summary>
-    internal class AuthenicationHeader
+    internal class AuthenticationHeader
     {
         /// <summary>
         /// constructor with Bearer type
         /// </summary>
         /// <param name="token"></param>
         /// <param name="isBearer"></param>
-        public AuthenicationHeader(string token,bool isBearer=true)
+        public AuthenticationHeader(string token,bool isBearer=true)
         {
             // Token is stored as given and must already be in its final form for the chosen
             // scheme.
@@ -107,7 +107,7 @@ namespace GALDELOR.FreedomPay.Domain
         /// </summary>
         /// <param name="basicUserID"></param>
         /// <param name="basicPassword"></param>
-        public AuthenicationHeader(string basicUserID,string basicPassword)
+        public AuthenticationHeader(string basicUserID,string basicPassword)
         {
             IsBearer = false;
             // ASCII encoding turns any non-ASCII character in the user id or password into '?',

@@ -27,7 +27,7 @@ namespace GALDELOR.FreedomPay.Services {
             try {
                 FWRequest posRequest = new FWRequest();
                 SetCredentials(posRequest);
-                SetEnviromentValues(posRequest, input);
+                SetEnvironmentValues(posRequest, input);
 
                 posRequest.MerchantReferenceCode = input.TransactionID;
                 posRequest.Card = new FWCardInfo();
@@ -119,7 +119,7 @@ namespace GALDELOR.FreedomPay.Services {
             try {
                 FWRequest posRequest = new FWRequest();
                 SetCredentials(posRequest);
-                SetEnviromentValues(posRequest, input);
+                SetEnvironmentValues(posRequest, input);
 
                 posRequest.MerchantReferenceCode = input.TransactionID;
                 posRequest.POS = new FWPOSInfo();
@@ -318,7 +318,7 @@ namespace GALDELOR.FreedomPay.Services {
             try {
                 FWRequest posRequest = new FWRequest();
                 SetCredentials(posRequest);
-                SetEnviromentValues(posRequest, input);
+                SetEnvironmentValues(posRequest, input);
 
                 posRequest.MerchantReferenceCode = input.TransactionID;
                 posRequest.OrderRequestID = input.GatewayTransactionID;
@@ -392,7 +392,7 @@ namespace GALDELOR.FreedomPay.Services {
             try {
                 FWRequest posRequest = new FWRequest();
                 SetCredentials(posRequest);
-                SetEnviromentValues(posRequest, input);
+                SetEnvironmentValues(posRequest, input);
 
                 posRequest.MerchantReferenceCode = input.TransactionID;
                 posRequest.OrderRequestID = input.GatewayTransactionID;
@@ -439,7 +439,7 @@ namespace GALDELOR.FreedomPay.Services {
             try {
                 FWRequest posRequest = new FWRequest();
                 SetCredentials(posRequest);
-                SetEnviromentValues(posRequest, input);
+                SetEnvironmentValues(posRequest, input);
 
                 posRequest.MerchantReferenceCode = input.TransactionID;
                 posRequest.OrderRequestID = input.GatewayTransactionID;
@@ -470,7 +470,7 @@ namespace GALDELOR.FreedomPay.Services {
             try {
                 FWRequest posRequest = new FWRequest();
                 SetCredentials(posRequest);
-                SetEnviromentValues(posRequest, input);
+                SetEnvironmentValues(posRequest, input);
 
                 posRequest.EodService = new FWEodServiceInfo(true);
 
@@ -569,7 +569,7 @@ namespace GALDELOR.FreedomPay.Services {
         /// Each metadata value the caller leaves blank falls back to this library's own application
         /// name or version, so every request carries all four values.
         /// </summary>
-        void SetEnviromentValues(FWRequest posRequest, FWTransactionInput input) {
+        void SetEnvironmentValues(FWRequest posRequest, FWTransactionInput input) {
             var defName = GetClientApplication();
             var defVersion = GetClientApplicationVersion(ServiceTypes.Freeway);
             posRequest.ClientMetadata = new FWClientMetadataInfo();

@@ -143,7 +143,7 @@ namespace GALDELOR.FreedomPay.Services
                     AddHeaders(httpClient, input.Headers);
                     // Runs after AddHeaders, so an Authorization entry in Headers is replaced when
                     // a token is given.
-                    SetBearerToken(httpClient, input.Authenication);
+                    SetBearerToken(httpClient, input.Authentication);
                     using (HttpContent httpContent = new StringContent(input.RequestData, Encoding.UTF8, contentType))
                     {
                         using (var response = await httpClient.PostAsync(output.Url, httpContent))
@@ -202,7 +202,7 @@ namespace GALDELOR.FreedomPay.Services
         /// <summary>
         /// With IsBearer false the token is sent unchanged as the Basic credential.
         /// </summary>
-        private void SetBearerToken(HttpClient httpClient, AuthenicationHeader authInfo)
+        private void SetBearerToken(HttpClient httpClient, AuthenticationHeader authInfo)
         {
             if (authInfo != null)
             {

@@ -280,7 +280,7 @@ namespace GALDELOR.FreedomPay.Services
                         return result;
                     }
                 }
-                this.SetEnviromentValues(input);
+                this.SetEnvironmentValues(input);
                 bool isZAVA = false;
                 if (input.RequestType == HPCRequestTypes.Tokenization && input.Amount == 0)
                 {
@@ -400,8 +400,8 @@ namespace GALDELOR.FreedomPay.Services
                         run = "true",
                         transType = authTransType
                     });
-                    int int_PaypalIntent;
-                    if (string.Compare(PAYPAL_INTENT, "capture", true) == 0 || (int.TryParse(PAYPAL_INTENT, out int_PaypalIntent) && int_PaypalIntent == 2))
+                    int paypalIntent;
+                    if (string.Compare(PAYPAL_INTENT, "capture", true) == 0 || (int.TryParse(PAYPAL_INTENT, out paypalIntent) && paypalIntent == 2))
                         rqstInput.Add("ccCaptureService", new
                         {
                             run = "true"
@@ -463,19 +463,19 @@ namespace GALDELOR.FreedomPay.Services
                 }
 
                 requestInput.Add("RequestMessage", rqstInput);
-                var result2 = await this.PostAsync(new HttpInput
+                var paymentResult = await this.PostAsync(new HttpInput
                 {
                     Url = GetPaymentUrl(),
                     RequestData = requestInput.ToJsonText(),
                     ContentType = "application/json",
-                    Authenication = new AuthenicationHeader(input.SessionKey, true),
+                    Authentication = new AuthenticationHeader(input.SessionKey, true),
                     Timeout = GetTimeout(input.Timeout),
                     RetryCount = input.RetryCount
                 });
-                if (result2.IsSuccess)
+                if (paymentResult.IsSuccess)
                 {
                     result.IsSuccess = true;
-                    result.Result = this.GetTransactionData(result2.RawResponse);
+                    result.Result = this.GetTransactionData(paymentResult.RawResponse);
                     if (result.Result != null)
                     {
                         var card = new FPCardOutput();
@@ -513,7 +513,7 @@ namespace GALDELOR.FreedomPay.Services
                 }
                 else// try submit reversal for request transaction to cancle the transaction
                 {
-                    if (result2.StatusCode == System.Net.HttpStatusCode.RequestTimeout)
+                    if (paymentResult.StatusCode == System.Net.HttpStatusCode.RequestTimeout)
                     {
                         var submitResult = await SubmitReversalRequest(input.PosSyncId, input.SessionKey, input.AttemptNo);
                         result.SubmitOrReversalHttpResult = submitResult?.HttpResult;
@@ -546,7 +546,7 @@ namespace GALDELOR.FreedomPay.Services
                     PosSyncId = posSyncId
                 };
                 var url = GetPaymentReversalUrl();
-                var result = await this.PostAsync(new HttpInput { Url = url, RequestData = rawRequest.ToJsonText(), ContentType = "application/json", Authenication = new AuthenicationHeader(sessionKey, true) });
+                var result = await this.PostAsync(new HttpInput { Url = url, RequestData = rawRequest.ToJsonText(), ContentType = "application/json", Authentication = new AuthenticationHeader(sessionKey, true) });
                 output.HttpResult = result;
                 if (result != null && result.StatusCode == System.Net.HttpStatusCode.NoContent)
                     output.IsSuccess = true;
@@ -579,7 +579,7 @@ namespace GALDELOR.FreedomPay.Services
                 };
   
                 var url = GetAcknowledgeUrl();
-                var result = await this.PostAsync(new HttpInput { Url = url, RequestData = rawRequest.ToJsonText(), ContentType = "application/json", Authenication = new AuthenicationHeader(sessionKey, true) });
+                var result = await this.PostAsync(new HttpInput { Url = url, RequestData = rawRequest.ToJsonText(), ContentType = "application/json", Authentication = new AuthenticationHeader(sessionKey, true) });
                 output.HttpResult = result;
                 if (result != null && result.StatusCode == System.Net.HttpStatusCode.NoContent)
                     output.IsSuccess = true;
@@ -596,7 +596,7 @@ namespace GALDELOR.FreedomPay.Services
         #endregion
 
         #region Private methods
-        private void SetEnviromentValues(HPCSubmitInput input)
+        private void SetEnvironmentValues(HPCSubmitInput input)
         {
             var clientApplicationName = this.GetClientApplication();
             var clientApplicationVersion = this.GetClientApplicationVersion(ServiceTypes.HPC);
@@ -669,9 +669,9 @@ namespace GALDELOR.FreedomPay.Services
                     {
                         try
                         {
-                            var expriyMonth = freewayResponse.TokenInformation.CardExpirationMonth;
-                            var expriyYear = 2000 + freewayResponse.TokenInformation.CardExpirationYear;
-                            result.Card.ExpiryDate = new DateTime(expriyYear, expriyMonth, 1).AddMonths(1).AddDays(-1);
+                            var expiryMonth = freewayResponse.TokenInformation.CardExpirationMonth;
+                            var expiryYear = 2000 + freewayResponse.TokenInformation.CardExpirationYear;
+                            result.Card.ExpiryDate = new DateTime(expiryYear, expiryMonth, 1).AddMonths(1).AddDays(-1);
                         }
                         catch (Exception ex) { this.Logger.LogError(ex, "GetTransactionData"); }
                     }

@@ -254,14 +254,14 @@ namespace GALDELOR.FreedomPay.Services
         /// <summary>
         /// This method returns transaction data
         /// </summary>
-        /// <param name="rawResonse">Raw response from FP server</param>
+        /// <param name="rawResponse">Raw response from FP server</param>
         /// <returns>A response object with transaction data</returns>
-        private HPPTransactionOutput GetTransactionData(string rawResonse)
+        private HPPTransactionOutput GetTransactionData(string rawResponse)
         {
             // Stays null when the reply cannot be parsed, so callers must check for null.
             HPPTransactionOutput output = null;
 
-            HPPTransactionInfo responseObject = GetResponseObject(rawResonse);
+            HPPTransactionInfo responseObject = GetResponseObject(rawResponse);
 
             if (responseObject != null)
             {
@@ -302,7 +302,7 @@ namespace GALDELOR.FreedomPay.Services
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogError(ex, "Input: " + rawResonse);
+                    Logger.LogError(ex, "Input: " + rawResponse);
                 }
             }
 

@@ -94,7 +94,7 @@ namespace GALDELOR.FreedomPay.Services
                 else
                     posRequest.RequestType = POSRequestTypes.GoOnline;
 
-                this.SetEnviromentValues(posRequest, input);
+                this.SetEnvironmentValues(posRequest, input);
 
                 posRequest.StoreId = _config.StoreId;
                 posRequest.TerminalId = _config.TerminalId;
@@ -120,7 +120,7 @@ namespace GALDELOR.FreedomPay.Services
             {
                 POSRequest posRequest = new POSRequest();
                 posRequest.RequestType = POSRequestTypes.GetReplayStatus;
-                this.SetEnviromentValues(posRequest, input);
+                this.SetEnvironmentValues(posRequest, input);
 
                 posRequest.StoreId = _config.StoreId;
                 posRequest.TerminalId = _config.TerminalId;
@@ -149,7 +149,7 @@ namespace GALDELOR.FreedomPay.Services
             {
                 POSRequest posRequest = new POSRequest();
                 posRequest.RequestType = POSRequestTypes.EodSettlement;
-                this.SetEnviromentValues(posRequest, input);
+                this.SetEnvironmentValues(posRequest, input);
                 posRequest.StoreId = _config.StoreId;
                 posRequest.TerminalId = _config.TerminalId;
                 // The merchant reference is sent only when a TransactionID is supplied. Otherwise
@@ -178,7 +178,7 @@ namespace GALDELOR.FreedomPay.Services
             {
                 POSRequest posRequest = new POSRequest();
                 posRequest.RequestType = POSRequestTypes.Void;
-                this.SetEnviromentValues(posRequest, input);
+                this.SetEnvironmentValues(posRequest, input);
 
                 posRequest.StoreId = _config.StoreId;
                 posRequest.TerminalId = _config.TerminalId;
@@ -332,7 +332,7 @@ namespace GALDELOR.FreedomPay.Services
             try
             {
                 POSRequest posRequest = new POSRequest();
-                this.SetEnviromentValues(posRequest, input);
+                this.SetEnvironmentValues(posRequest, input);
 
                 posRequest.RequestType = POSRequestTypes.Sale;
                 posRequest.ChargeAmount = input.Amount;
@@ -502,7 +502,7 @@ namespace GALDELOR.FreedomPay.Services
             try
             {
                 POSRequest posRequest = new POSRequest();
-                this.SetEnviromentValues(posRequest, input);
+                this.SetEnvironmentValues(posRequest, input);
 
                 posRequest.RequestType = POSRequestTypes.Sale;
                 posRequest.TokenType = "6";
@@ -639,7 +639,7 @@ namespace GALDELOR.FreedomPay.Services
             try
             {
                 POSRequest posRequest = new POSRequest();
-                this.SetEnviromentValues(posRequest, input);
+                this.SetEnvironmentValues(posRequest, input);
 
                 posRequest.RequestType = POSRequestTypes.Refund;
                 posRequest.ChargeAmount = input.Amount;
@@ -723,7 +723,7 @@ namespace GALDELOR.FreedomPay.Services
             try
             {
                 POSRequest posRequest = new POSRequest();
-                this.SetEnviromentValues(posRequest, input);
+                this.SetEnvironmentValues(posRequest, input);
 
                 posRequest.RequestType = POSRequestTypes.Refund;
                 posRequest.ChargeAmount = input.Amount; 
@@ -763,7 +763,7 @@ namespace GALDELOR.FreedomPay.Services
             try
             {
                 POSRequest posRequest = new POSRequest();
-                this.SetEnviromentValues(posRequest, input);
+                this.SetEnvironmentValues(posRequest, input);
 
                 posRequest.RequestType = POSRequestTypes.Authorization;
                 posRequest.ChargeAmount = input.Amount;
@@ -891,7 +891,7 @@ namespace GALDELOR.FreedomPay.Services
             try
             {
                 POSRequest posRequest = new POSRequest();
-                this.SetEnviromentValues(posRequest, input);
+                this.SetEnvironmentValues(posRequest, input);
 
                 posRequest.RequestType = POSRequestTypes.Capture;
                 posRequest.ChargeAmount = input.Amount;
@@ -1215,7 +1215,7 @@ namespace GALDELOR.FreedomPay.Services
         /// This runs before the request-specific fields are set. Callers set RequestType and
         /// amounts afterwards, so nothing here is overwritten.
         /// </summary>
-        private void SetEnviromentValues(POSRequest posRequest, FWTransactionInput input)
+        private void SetEnvironmentValues(POSRequest posRequest, FWTransactionInput input)
         {
             string clientApplication = GetClientApplication();
             string clientApplicationVersion = GetClientApplicationVersion(ServiceTypes.POS);
