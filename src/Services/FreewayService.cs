@@ -523,7 +523,7 @@ namespace GALDELOR.FreedomPay.Services {
                 output.HttpResult = await PostAsync(new HttpInput() {
                     Url = GetUrl(),
                     RequestData = GetRequestXML(request.ToXmlString()),
-                    ContentType = "text/xml",
+                    ContentType = HttpInput.XML_CONTENT_TYPE,
                     Timeout = timeout
                 });
 

@@ -118,7 +118,7 @@ namespace GALDELOR.FreedomPay.Services
                 string contentType = input.ContentType;
                 if (string.IsNullOrWhiteSpace(input.ContentType))
                 {
-                    contentType = "application/json";
+                    contentType = HttpInput.JSON_CONTENT_TYPE;
                 }
 
                 output.Url = input.Url;

@@ -211,7 +211,7 @@ namespace GALDELOR.FreedomPay.Services
                     RetryCount = input.RetryCount,
                     Url = GetInitUrl(input.RequestType),
                     RequestData = requestInput.ToJsonText(),
-                    ContentType = "application/json"
+                    ContentType = HttpInput.JSON_CONTENT_TYPE
                 });
                 if (result.HttpResult.IsSuccess)
                 {
@@ -467,7 +467,7 @@ namespace GALDELOR.FreedomPay.Services
                 {
                     Url = GetPaymentUrl(),
                     RequestData = requestInput.ToJsonText(),
-                    ContentType = "application/json",
+                    ContentType = HttpInput.JSON_CONTENT_TYPE,
                     Authentication = new AuthenticationHeader(input.SessionKey, true),
                     Timeout = GetTimeout(input.Timeout),
                     RetryCount = input.RetryCount
@@ -546,7 +546,7 @@ namespace GALDELOR.FreedomPay.Services
                     PosSyncId = posSyncId
                 };
                 var url = GetPaymentReversalUrl();
-                var result = await this.PostAsync(new HttpInput { Url = url, RequestData = rawRequest.ToJsonText(), ContentType = "application/json", Authentication = new AuthenticationHeader(sessionKey, true) });
+                var result = await this.PostAsync(new HttpInput { Url = url, RequestData = rawRequest.ToJsonText(), ContentType = HttpInput.JSON_CONTENT_TYPE, Authentication = new AuthenticationHeader(sessionKey, true) });
                 output.HttpResult = result;
                 if (result != null && result.StatusCode == System.Net.HttpStatusCode.NoContent)
                     output.IsSuccess = true;
@@ -579,7 +579,7 @@ namespace GALDELOR.FreedomPay.Services
                 };
   
                 var url = GetAcknowledgeUrl();
-                var result = await this.PostAsync(new HttpInput { Url = url, RequestData = rawRequest.ToJsonText(), ContentType = "application/json", Authentication = new AuthenticationHeader(sessionKey, true) });
+                var result = await this.PostAsync(new HttpInput { Url = url, RequestData = rawRequest.ToJsonText(), ContentType = HttpInput.JSON_CONTENT_TYPE, Authentication = new AuthenticationHeader(sessionKey, true) });
                 output.HttpResult = result;
                 if (result != null && result.StatusCode == System.Net.HttpStatusCode.NoContent)
                     output.IsSuccess = true;

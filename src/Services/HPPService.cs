@@ -227,7 +227,7 @@ namespace GALDELOR.FreedomPay.Services
                 var httpResult = await PostAsync(
                     new HttpInput() 
                     {
-                        Url = GetUrl(methodName), RequestData = request.ToJsonText(), ContentType = "application/json"
+                        Url = GetUrl(methodName), RequestData = request.ToJsonText(), ContentType = HttpInput.JSON_CONTENT_TYPE
                     });
                 // A successful reply that can be read becomes the output; otherwise IsSuccess
                 // stays false.

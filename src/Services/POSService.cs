@@ -1003,7 +1003,7 @@ namespace GALDELOR.FreedomPay.Services
                 {
                     Url = this.GetUrl(),
                     RequestData = request.ToXmlString(),
-                    ContentType = "text/xml",
+                    ContentType = HttpInput.XML_CONTENT_TYPE,
                     Timeout = timeout
                 });
                 // An HTTP 408 never leaves IsSuccess true and never parses a Result. The only
