@@ -9,7 +9,6 @@ using GALDELOR.FreedomPay.Domain;
 using System.Text;
 using System.Net;
 using System.Reflection;
-using System.Diagnostics;
 
 namespace GALDELOR.FreedomPay.Services
 {
@@ -70,8 +69,6 @@ namespace GALDELOR.FreedomPay.Services
         internal string GetClientApplication()
         {
             var asm = Assembly.GetExecutingAssembly();
-            var fvi = FileVersionInfo.GetVersionInfo(asm.Location);
-            var version = fvi.FileVersion;
 
             return asm.GetName().Name;
         }

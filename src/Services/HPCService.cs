@@ -868,7 +868,7 @@ namespace GALDELOR.FreedomPay.Services
                     }
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
 
             return isValid;
         }
