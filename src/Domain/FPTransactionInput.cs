@@ -13,7 +13,7 @@ namespace GALDELOR.FreedomPay.Domain
             AutoTimeoutCancel = true;
         }
         /// <summary>
-        /// FP instruction in seconds.This element tells the FP Freeway X-Gate technology how long a POS terminal should stay in an instructed transaction before it ?es out and invokes a timeout error on the FP Freeway credit processing software. Used in synchronous transactions only.
+        /// FP instruction in seconds.This element tells the FP Freeway X-Gate technology how long a POS terminal should stay in an instructed transaction before it times out and invokes a timeout error on the FP Freeway credit processing software. Used in synchronous transactions only.
         /// </summary>
         public int Timeout { get; set; }
         /// <summary>
